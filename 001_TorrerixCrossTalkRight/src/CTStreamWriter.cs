@@ -31,9 +31,7 @@ namespace Torrerix.CrossTalk.Right
 		
 			if (aValue.GetType().IsEnum == true)
 			{
-				// The cast unboxes directly to int, so enums with a different underlying type
-				// throw.
-				Write((int)aValue);
+				Write(Convert.ChangeType(aValue, Enum.GetUnderlyingType(aValue.GetType())));
 				return;
 			}
 
@@ -93,7 +91,7 @@ namespace Torrerix.CrossTalk.Right
 			}
 			else if (aValue is UIntPtr)
 			{
-				mBclWriter.Write(DataTypes.Pointer);
+				mBclWriter.Write(DataTypes.UPointer);
 				mBclWriter.Write(((UIntPtr)aValue).ToUInt64());
 				return;
 			}
