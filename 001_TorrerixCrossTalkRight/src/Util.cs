@@ -10,8 +10,9 @@ namespace Torrerix.CrossTalk.Right
 	public static class Util
 	{
 		/// <summary>
-		/// Writes each exception's type name and message, outermost first, ending with End. A
-		/// TargetInvocationException wrapper is skipped so the host sees the real exception.
+		/// Writes each exception's type name and message, outermost first, ending with End.
+		/// TargetInvocationException wrappers, one for the call to Right and one more for a call it
+		/// makes by reflection, are skipped so the host sees the real exception.
 		/// </summary>
 		public static short HandleException(Exception aEx, out Stream oResultStream)
 		{
@@ -21,7 +22,8 @@ namespace Torrerix.CrossTalk.Right
 			{
 				lResultCode = ((CTException)aEx).ResultCode;
 			}
-			else if (aEx is TargetInvocationException)
+
+			while (aEx is TargetInvocationException && aEx.InnerException != null)
 			{
 				aEx = aEx.InnerException;
 			}

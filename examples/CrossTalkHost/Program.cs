@@ -78,6 +78,23 @@ namespace CrossTalkHost
 		/// </summary>
 		public static object Call(string aName, params object[] aArgs)
 		{
+			List<object> lValues;
+			var lCode = Execute(aName, aArgs, out lValues);
+
+			if (lCode != ResultCodes.OK)
+			{
+				throw new Exception(aName + " failed with " + lCode + ": " + string.Join(" / ", lValues));
+			}
+
+			return lValues == null ? null : lValues[0];
+		}
+
+		/// <summary>
+		/// Encodes the call, runs it through Execute and reads back what it wrote up to End: the
+		/// result, or the exception chain. oValues is null when Execute gave no stream.
+		/// </summary>
+		public static short Execute(string aName, object[] aArgs, out List<object> oValues)
+		{
 			var lIn = new MemoryStream();
 			var lWriter = new CTStreamWriter(lIn);
 			lWriter.Write(aName);
@@ -102,21 +119,15 @@ namespace CrossTalkHost
 
 			Stream lOut;
 			var lCode = Right.Execute(lIn, out lOut);
+			oValues = null;
 
-			if (lOut == null)
+			if (lOut != null)
 			{
-				return null;
+				lOut.Position = 0;
+				oValues = ReadList(lOut);
 			}
 
-			lOut.Position = 0;
-			var lValues = ReadList(lOut);
-
-			if (lCode != ResultCodes.OK)
-			{
-				throw new Exception(aName + " failed with " + lCode + ": " + string.Join(" / ", lValues));
-			}
-
-			return lValues[0];
+			return lCode;
 		}
 
 		/// <summary>
