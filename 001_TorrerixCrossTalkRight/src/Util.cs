@@ -23,7 +23,7 @@ namespace Torrerix.CrossTalk.Right
 				lResultCode = ((CTException)aEx).ResultCode;
 			}
 
-			while (aEx is TargetInvocationException && aEx.InnerException != null)
+			while (aEx is TargetInvocationException)
 			{
 				aEx = aEx.InnerException;
 			}
