@@ -37,6 +37,7 @@ namespace CrossTalkHost
 		/// Kept here so the callback lives as long as .NET may call it.
 		/// </summary>
 		private static Delegate mCallback;
+		private static Action<UInt64, int, List<object>> mOnEvent;
 
 		public static void Main(string[] aArgs)
 		{
@@ -57,7 +58,7 @@ namespace CrossTalkHost
 			Call("SetUserPath", AppDomain.CurrentDomain.BaseDirectory);
 			Call("LoadAssembly", "CrossTalkWPF.dll");
 			Console.WriteLine("CrossTalkWPF version: " + Call("GetAsmVersion", "CrossTalkWPF"));
-			SetEventHandler();
+			SetEventHandler((aObjPtr, aEventID, aEventArgs) => Console.WriteLine("Event " + aEventID + " from object 0x" + aObjPtr.ToString("X") + ": " + Show(aEventArgs)));
 			var lThread = Create("CrossTalkWPF.STAThread", 0, null);
 			Call("SetEvent", lThread, "Run", 1);
 			Call("MethodCall", lThread, null, "Start", Crc32.Get("Boolean:"), new List<object> { false });
@@ -186,22 +187,23 @@ namespace CrossTalkHost
 		}
 
 		/// <summary>
-		/// Gives Right a pointer to OnEvent. The delegate must be of the type that Events casts the
-		/// pointer back to.
+		/// Gives Right a pointer to OnEvent, which hands each event's object pointer, ID and decoded
+		/// arguments to aOnEvent. The delegate must be of the type that Events casts the pointer back
+		/// to.
 		/// </summary>
-		private static void SetEventHandler()
+		public static void SetEventHandler(Action<UInt64, int, List<object>> aOnEvent)
 		{
+			mOnEvent = aOnEvent;
 			var lType = typeof(Events).GetNestedType("DelphiCallbackDelegate", BindingFlags.NonPublic);
-			mCallback = Delegate.CreateDelegate(lType, typeof(Program).GetMethod("OnEvent"));
+			mCallback = Delegate.CreateDelegate(lType, typeof(Program).GetMethod("OnEvent", BindingFlags.NonPublic | BindingFlags.Static));
 			Call("SetEventHandler", Marshal.GetFunctionPointerForDelegate(mCallback));
 		}
 
-		public static void OnEvent(UInt64 aObjPtr, int aEventID, UInt64 aParams, int aParamsSize)
+		private static void OnEvent(UInt64 aObjPtr, int aEventID, UInt64 aParams, int aParamsSize)
 		{
 			var lBytes = new byte[aParamsSize];
 			Marshal.Copy(new IntPtr((long)aParams), lBytes, 0, aParamsSize);
-			var lArgs = ReadList(new MemoryStream(lBytes));
-			Console.WriteLine("Event " + aEventID + " from object 0x" + aObjPtr.ToString("X") + ": " + Show(lArgs[0]));
+			mOnEvent(aObjPtr, aEventID, (List<object>)ReadList(new MemoryStream(lBytes))[0]);
 		}
 	}
 }

@@ -175,7 +175,6 @@ namespace CrossTalk.Tests
 	/// </summary>
 	public class EventTests
 	{
-		private static Delegate mCallback;
 		private static UInt64 mObjPtr;
 		private static int mEventID;
 		private static List<object> mArgs;
@@ -185,17 +184,13 @@ namespace CrossTalk.Tests
 
 		public EventTests()
 		{
-			var lType = typeof(Events).GetNestedType("DelphiCallbackDelegate", BindingFlags.NonPublic);
-			mCallback = Delegate.CreateDelegate(lType, typeof(EventTests).GetMethod("OnEvent", BindingFlags.NonPublic | BindingFlags.Static));
-			Call("SetEventHandler", Marshal.GetFunctionPointerForDelegate(mCallback));
+			SetEventHandler(OnEvent);
 		}
 
-		private static void OnEvent(UInt64 aObjPtr, int aEventID, UInt64 aParams, int aParamsSize)
+		private static void OnEvent(UInt64 aObjPtr, int aEventID, List<object> aArgs)
 		{
-			var lBytes = new byte[aParamsSize];
-			Marshal.Copy(new IntPtr((long)aParams), lBytes, 0, aParamsSize);
 			Thread.Sleep(200);
-			mArgs = (List<object>)ReadList(new MemoryStream(lBytes))[0];
+			mArgs = aArgs;
 			mObjPtr = aObjPtr;
 			mEventID = aEventID;
 			mApartment = Thread.CurrentThread.GetApartmentState();
