@@ -175,7 +175,7 @@ namespace Torrerix.CrossTalk.Right
 			byte[] lSource = aObj as byte[];
 
 			aLength = (aLength == -1 ? lSource.Length : aLength);
-			Util.CheckArrayBounds(aSrcStart, aLength, aDestStart, aDelphiArrayLength, aLength);
+			Util.CheckArrayBounds(aSrcStart, lSource.Length, aDestStart, aDelphiArrayLength, aLength);
 			byte* lDestPtr = (byte*)aDelphiArray.ToPointer();
 
 			for (int i = 0 ; i < aLength ; i++)
@@ -192,7 +192,7 @@ namespace Torrerix.CrossTalk.Right
 			byte[] lDest = aObj as byte[];
 
 			aLength = (aLength == -1 ? aDelphiArrayLength : aLength);
-			Util.CheckArrayBounds(0, aDelphiArrayLength, 0, lDest.Length, aLength);
+			Util.CheckArrayBounds(aSrcStart, aDelphiArrayLength, aDestStart, lDest.Length, aLength);
 			byte* lSrcPtr = (byte*)aDelphiArray.ToPointer();
 
 			for (int i = 0 ; i < aLength ; i++)

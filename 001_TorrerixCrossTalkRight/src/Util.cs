@@ -49,7 +49,7 @@ namespace Torrerix.CrossTalk.Right
 				throw new ECTException("Array: Requested length longer than source array length.");
 			}
 
-			if (aSrcStart + aRequestedLength > aDestStart + aDestLength)
+			if (aSrcStart + aRequestedLength > aSrcLength || aDestStart + aRequestedLength > aDestLength)
 			{
 				throw new ECTException("Array: Bounds check failure.");
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -127,14 +128,24 @@ namespace CrossTalk.Tests
 		{
 			var lSource = (HostRef)((List<object>)Method(null, "Bytes", "Int32:", 4))[0];
 			var lDest = (HostRef)((List<object>)Method(null, "Bytes", "Int32:", 4))[0];
-			var lMemory = Marshal.AllocHGlobal(4);
+			var lLong = (HostRef)((List<object>)Method(null, "Bytes", "Int32:", 8))[0];
+			var lMemory = Marshal.AllocHGlobal(8);
 			try
 			{
+				Call("CopyToDelphiArray", lLong, lMemory, 8, 0, 0, -1);
 				Call("CopyToDelphiArray", lSource, lMemory, 4, 0, 0, -1);
 				Marshal.WriteByte(lMemory, 0, 9);
 				Call("CopyFromDelphiArray", lMemory, 4, lDest, 0, 0, -1);
 				Assert.Equal(new byte[] { 9, 2, 3, 4 }, (byte[])ObjectOf(lDest));
-				Assert.Equal("Array: Bounds check failure.", Fails(ResultCodes.GenericException, "CopyToDelphiArray", lSource, lMemory, 4, 0, 0, 5)[1]);
+				Call("CopyToDelphiArray", lLong, lMemory, 4, 6, 1, 2);
+				Call("CopyFromDelphiArray", lMemory, 4, lDest, 1, 2, 2);
+				Assert.Equal(new byte[] { 9, 2, 7, 8 }, (byte[])ObjectOf(lDest));
+
+				Assert.Equal("Array: Requested length longer than source array length.", Fails(ResultCodes.GenericException, "CopyToDelphiArray", lSource, lMemory, 4, 0, 0, 5)[1]);
+				Assert.Equal("Array: Bounds check failure.", Fails(ResultCodes.GenericException, "CopyToDelphiArray", lSource, lMemory, 4, 0, 2, -1)[1]);
+				Assert.Equal("Array: Bounds check failure.", Fails(ResultCodes.GenericException, "CopyFromDelphiArray", lMemory, 4, lDest, 2, 0, -1)[1]);
+				Assert.Equal(new byte[] { 9, 7, 8, 4, 5, 6, 7, 8 }, Enumerable.Range(0, 8).Select(i => Marshal.ReadByte(lMemory, i)));
+				Assert.Equal(new byte[] { 9, 2, 7, 8 }, (byte[])ObjectOf(lDest));
 			}
 			finally
 			{
