@@ -431,10 +431,10 @@ namespace PRIRONOR.Tools
                     // bytes, and the rest of the final frame stays 0x1A.
                     Array.Copy(binFile, j * 1024, send_bytes, 3, ((j + 1) * 1024) > binFile.Length ? binFile.Length - j * 1024 : 1024);
                     cal_crc = 0;
-                    for (i = 0; i < (((j + 1) * 1024) > binFile.Length ? binFile.Length - j * 1024 : 1024); i++)
+                    for (i = 0; i < 1024; i++)
                     {
                         // CRC-16 with polynomial 0x1021, start value 0, most significant bit
-                        // first.
+                        // first, over all 1024 data bytes, the 0x1A padding included.
                         cal_crc = (ushort)(cal_crc ^ (send_bytes[3 + i] << 8));
                         for (k = 0; k < 8; k++)
                         {

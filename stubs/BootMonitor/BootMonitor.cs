@@ -1,7 +1,8 @@
 // Stand-in for the device that SimpleLoader updates, which can't be had here: its boot monitor, on
 // the far end of a serial pty pair. It answers the record stage's command lines, writes the record
 // lines it received to records.mot in the folder given, then takes the frame stage's 1029-byte
-// frames and writes their data to image.bin there.
+// frames and writes their data to image.bin there. A frame whose CRC-16 over its 1024 data bytes
+// does not match is answered 0x15, and the tenth such answer in a row is 0x18 instead.
 //   BootMonitor <port> <folder> [--max-rate <rate>] [--frames] [--cancel]
 // --max-rate: the highest rate that XP3104 accepts (115200); --frames: start at the frame stage;
 // --cancel: answer the first frame with 0x18.
@@ -111,8 +112,8 @@ namespace BootMonitor
         }
 
         /// <summary>
-        /// The frame stage: C about every 100 ms until a frame begins, then 0x06 for each frame and
-        /// for the end byte 0x04.
+        /// The frame stage: C about every 100 ms until a frame begins, then 0x06 for each frame whose
+        /// CRC matches and for the end byte 0x04.
         /// </summary>
         static void Frames()
         {
@@ -133,6 +134,7 @@ namespace BootMonitor
 
             MemoryStream image = new MemoryStream();
             byte[] frame = new byte[1028];
+            int refused = 0;
             while (b != 0x04)
             {
                 if (b == 0x02)
@@ -144,13 +146,42 @@ namespace BootMonitor
                         Answer(0x18);
                         return;
                     }
-                    image.Write(frame, 2, 1024);
-                    Answer(0x06);
+                    if (Crc(frame) != (frame[1026] << 8 | frame[1027]))
+                    {
+                        if (++refused == 10)
+                        {
+                            Answer(0x18);
+                            return;
+                        }
+                        Answer(0x15);
+                    }
+                    else
+                    {
+                        refused = 0;
+                        image.Write(frame, 2, 1024);
+                        Answer(0x06);
+                    }
                 }
                 b = Port.ReadByte();
             }
             File.WriteAllBytes(Path.Combine(Folder, "image.bin"), image.ToArray());
             Answer(0x06);
+        }
+
+        /// <summary>
+        /// CRC-16, polynomial 0x1021, start 0, of the frame's data bytes (after the block number and
+        /// its complement).
+        /// </summary>
+        static int Crc(byte[] frame)
+        {
+            int crc = 0;
+            for (int i = 2; i < 1026; i++)
+            {
+                crc ^= frame[i] << 8;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 0x8000) != 0 ? (crc << 1 ^ 0x1021) & 0xFFFF : crc << 1 & 0xFFFF;
+            }
+            return crc;
         }
     }
 }
