@@ -605,7 +605,7 @@ namespace PRIRONOR.Tools
             FileStream fsSrc = null;
             FileStream fsDst = null;
             StreamReader srr = null;
-            sFileTitle = null;
+            sFileTitle = "";
             sDstFilePathNames = null;
             try
             {
@@ -632,7 +632,7 @@ namespace PRIRONOR.Tools
                     switch (nParseType)
                     {
                         case 0:
-                            sFileTitle = Encoding.ASCII.GetString(dateThisLine);
+                            sFileTitle = dateThisLine == null ? "" : Encoding.ASCII.GetString(dateThisLine);
                             break;
                         case 1:
                         case 2:

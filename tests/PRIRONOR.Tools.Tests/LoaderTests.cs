@@ -192,6 +192,16 @@ namespace PRIRONOR.Tools.Tests
                 Assert.Equal(FirstMot, File.ReadAllLines(device.Written("records.mot")));
                 Assert.Equal(image, File.ReadAllBytes(device.Written("image.bin")));
             }
+            using (Device device = new Device("--frames"))
+            {
+                string second = device.WriteMot("second.mot", Record(1, 0x1000, 2, Bytes(16, 3)), Record(9, 0x1000, 2));
+                Assert.True(new SimpleLoader(device.Port, 115200).DoFirmwareUpdate(null, second));
+
+                byte[] image = new byte[2048];
+                image[131] = 16;
+                Bytes(16, 3).Concat(Bytes(1008, 0xFF)).ToArray().CopyTo(image, 1024);
+                Assert.Equal(image, File.ReadAllBytes(device.Written("image.bin")));
+            }
         }
 
         [Fact]
