@@ -123,10 +123,10 @@ namespace PRIRONOR.Tools
 
             // DIGI 1 1 is tried first with one extra line of grace, then DIGI 0 1 the same way.
             // The error shows only when both go unacknowledged.
-            if (SendCommandReadResponse("DIGI 1 1" + "\r\n", out ReceiveBuf) && ReceiveBuf.IndexOf("DIGI A") < 0)
+            if (!SendCommandReadResponse("DIGI 1 1" + "\r\n", out ReceiveBuf) || ReceiveBuf.IndexOf("DIGI A") < 0)
             {
                 SerialHelper.ReceiveLine(_Serial, out ReceiveBuf, 1000);
-                if (ReceiveBuf.IndexOf("DIGI A") < 0 && SendCommandReadResponse("DIGI 0 1" + "\r\n", out ReceiveBuf) && ReceiveBuf.IndexOf("DIGI A") < 0)
+                if (ReceiveBuf.IndexOf("DIGI A") < 0 && (!SendCommandReadResponse("DIGI 0 1" + "\r\n", out ReceiveBuf) || ReceiveBuf.IndexOf("DIGI A") < 0))
                 {
                     SerialHelper.ReceiveLine(_Serial, out ReceiveBuf, 1000);
                     if (ReceiveBuf.IndexOf("DIGI A") < 0)
