@@ -29,17 +29,20 @@ namespace PRIRONOR.Tools
 
         public static void Show(string strMessage, string ImageFileName, int intDelay)
         {
-            frmPrompt f;
+            frmPrompt f = null;
             do
             {
+                if (f != null)
+                    f.picMessage.Image.Dispose();
                 f = new frmPrompt();
                 f.picType.Image = Properties.Resources.I;
                 f.Delay = intDelay; f.lbMessage.Text = strMessage;
-                // The file is loaded again on every reopen, and FromFile throws if it is missing
-                // or not an image.
+                // The file is loaded again on every reopen, after the previous load is released,
+                // and FromFile throws if it is missing or not an image.
                 f.picMessage.Image = System.Drawing.Image.FromFile(ImageFileName);
             }
             while (f.ShowDialog() != DialogResult.OK) ;
+            f.picMessage.Image.Dispose();
         }
 
         public static void Show(string strMessage, System.Drawing.Bitmap Image, int intDelay)

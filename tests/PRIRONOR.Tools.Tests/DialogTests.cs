@@ -89,14 +89,15 @@ namespace PRIRONOR.Tools.Tests
             Bitmap bitmap = new Bitmap(4, 4);
             string file = Path.GetTempFileName();
             bitmap.Save(file);
-            Image fromFile = null, given = null;
-            OnDialogs(f => { fromFile = ((frmPrompt)f).picMessage.Image; return Press(f.AcceptButton); },
+            Size fromFile = Size.Empty;
+            Image given = null;
+            OnDialogs(f => { fromFile = ((frmPrompt)f).picMessage.Image.Size; return Press(f.AcceptButton); },
                       f => { given = ((frmPrompt)f).picMessage.Image; return Press(f.AcceptButton); });
 
             Prompt.Show("File", file, 0);
             Prompt.Show("Bitmap", bitmap, 0);
 
-            Assert.Equal(new Size(4, 4), fromFile.Size);
+            Assert.Equal(new Size(4, 4), fromFile);
             Assert.Same(bitmap, given);
         }
 
