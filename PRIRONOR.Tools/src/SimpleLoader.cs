@@ -408,7 +408,7 @@ namespace PRIRONOR.Tools
                 // Frame layout is 0x02, block number, complemented block number, 1024 data bytes,
                 // then the CRC high byte and low byte, 1029 bytes in all.
                 byte[] send_bytes = new byte[1029];
-                byte check_sum = 0;
+                byte block_number = 0;
                 ushort cal_crc = 0;
                 int i;
                 int k;
@@ -422,10 +422,10 @@ namespace PRIRONOR.Tools
                         send_bytes[k] = 0x1a;
                     // Block number starts at 1 and wraps from 255 to 0 as a byte. Byte 2 carries
                     // its ones' complement.
-                    check_sum++;
+                    block_number++;
                     send_bytes[0] = 0x02;
-                    send_bytes[1] = check_sum;
-                    send_bytes[2] = (byte)~check_sum;
+                    send_bytes[1] = block_number;
+                    send_bytes[2] = (byte)~block_number;
                     // Copies one 1024-byte slice of the image after the 3-byte header. The last
                     // slice may be shorter: a 2500-byte image goes out as 1024, 1024 and 452
                     // bytes, and the rest of the final frame stays 0x1A.
@@ -616,7 +616,7 @@ namespace PRIRONOR.Tools
                 int nParseType = 0;
                 int iLineNum = 0;
                 int nAddressThisLine = 0;
-                byte[] dateThisLine = null;
+                byte[] dataThisLine = null;
                 bool bReadOver = false;
                 do
                 {
@@ -625,14 +625,14 @@ namespace PRIRONOR.Tools
                         break;
 
                     iLineNum++;
-                    ParseMotLine(ref nParseType, ref nAddressThisLine, ref dateThisLine, iLineNum, line);
+                    ParseMotLine(ref nParseType, ref nAddressThisLine, ref dataThisLine, iLineNum, line);
                     // Types 1 to 3 carry data, 7 to 9 end the file, and 0 sets the title; other
                     // types are skipped. Reading also stops at end of file when no terminator
                     // record appears.
                     switch (nParseType)
                     {
                         case 0:
-                            sFileTitle = dateThisLine == null ? "" : Encoding.ASCII.GetString(dateThisLine);
+                            sFileTitle = dataThisLine == null ? "" : Encoding.ASCII.GetString(dataThisLine);
                             break;
                         case 1:
                         case 2:
@@ -665,11 +665,11 @@ namespace PRIRONOR.Tools
                                 fsDst = new FileStream(tempFile, FileMode.Create, FileAccess.ReadWrite);
                             }
                             // write file
-                            fsDst.Write(dateThisLine, 0, dateThisLine.Length);
+                            fsDst.Write(dataThisLine, 0, dataThisLine.Length);
                             // A following record joins this block only if its address equals this
                             // end address. For example, 16 bytes at 0x1000 end at 0x1010; a record
                             // at 0x1010 appends, while one at 0x2000 opens a new temp file.
-                            nEndAddress = nAddressThisLine + dateThisLine.Length;
+                            nEndAddress = nAddressThisLine + dataThisLine.Length;
                             break;
 
                         case 7:
@@ -764,70 +764,70 @@ namespace PRIRONOR.Tools
                 bCheckSum += bytes[i];
             }
 
-            int nDateLength = 0;
+            int nDataLength = 0;
             // Address width is 2 bytes for S0, S1, S9 and unknown types, 3 for S2 and S8, and 4
             // for S3 and S7. S0 and unknown types report address 0, and data stays null when a
             // record carries no data bytes.
             switch (type)
             {
                 case 0:
-                    nDateLength = bytes.Length - 1 - 2 - 1;
+                    nDataLength = bytes.Length - 1 - 2 - 1;
                     address = 0;
                     data = null;
-                    if (nDateLength > 0)
+                    if (nDataLength > 0)
                     {
-                        data = new byte[nDateLength];
-                        Array.Copy(bytes, 3, data, 0, nDateLength);
+                        data = new byte[nDataLength];
+                        Array.Copy(bytes, 3, data, 0, nDataLength);
                     }
                     break;
                 case 9:
                 case 1:
-                    nDateLength = bytes.Length - 1 - 2 - 1;
+                    nDataLength = bytes.Length - 1 - 2 - 1;
                     address = (int)bytes[1];
                     address = (address << 8) + bytes[2];
                     data = null;
-                    if (nDateLength > 0)
+                    if (nDataLength > 0)
                     {
-                        data = new byte[nDateLength];
-                        Array.Copy(bytes, 3, data, 0, nDateLength);
+                        data = new byte[nDataLength];
+                        Array.Copy(bytes, 3, data, 0, nDataLength);
                     }
                     break;
                 case 8:
                 case 2:
-                    nDateLength = bytes.Length - 1 - 3 - 1;
+                    nDataLength = bytes.Length - 1 - 3 - 1;
                     address = (int)bytes[1];
                     address = (address << 8) + bytes[2];
                     address = (address << 8) + bytes[3];
                     data = null;
-                    if (nDateLength > 0)
+                    if (nDataLength > 0)
                     {
-                        data = new byte[nDateLength];
-                        Array.Copy(bytes, 4, data, 0, nDateLength);
+                        data = new byte[nDataLength];
+                        Array.Copy(bytes, 4, data, 0, nDataLength);
                     }
                     break;
                 case 7:
                 case 3:
-                    nDateLength = bytes.Length - 1 - 4 - 1;
+                    nDataLength = bytes.Length - 1 - 4 - 1;
                     address = (int)bytes[1];
                     address = (address << 8) + bytes[2];
                     address = (address << 8) + bytes[3];
                     address = (address << 8) + bytes[4];
 
                     data = null;
-                    if (nDateLength > 0)
+                    if (nDataLength > 0)
                     {
-                        data = new byte[nDateLength];
-                        Array.Copy(bytes, 5, data, 0, nDateLength);
+                        data = new byte[nDataLength];
+                        Array.Copy(bytes, 5, data, 0, nDataLength);
                     }
                     break;
                 default:
-                    nDateLength = bytes.Length - 1 - 2 - 1;
+                    nDataLength = bytes.Length - 1 - 2 - 1;
                     address = 0;
                     data = null;
-                    if (nDateLength > 0)
+                    if (nDataLength > 0)
                     {
-                        data = new byte[nDateLength];
-                        Array.Copy(bytes, 3, data, 0, nDateLength);
+                        data = new byte[nDataLength];
+                        Array.Copy(bytes, 3, data, 0, nDataLength);
                     }
                     break;
             }
