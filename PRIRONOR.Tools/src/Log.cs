@@ -14,7 +14,7 @@ namespace PRIRONOR.Tools
     {
         private static string GetFileName()
         {
-            string strPath = AppDomain.CurrentDomain.BaseDirectory.ToString() + @"\log";
+            string strPath = AppDomain.CurrentDomain.BaseDirectory + @"\log";
             // The log folder is created on first use.
             if (!System.IO.Directory.Exists(strPath))
             {

@@ -481,7 +481,7 @@ namespace PRIRONOR.Tools
                 if (!SerialHelper.Receive(_Serial, 1, out recvstr))
                     return false;
 
-                return (Convert.ToByte(recvstr[0]) == (byte)0x06);
+                return (Convert.ToByte(recvstr[0]) == 0x06);
             }
             finally
             {
@@ -783,7 +783,7 @@ namespace PRIRONOR.Tools
                 case 9:
                 case 1:
                     nDataLength = bytes.Length - 1 - 2 - 1;
-                    address = (int)bytes[1];
+                    address = bytes[1];
                     address = (address << 8) + bytes[2];
                     data = null;
                     if (nDataLength > 0)
@@ -795,7 +795,7 @@ namespace PRIRONOR.Tools
                 case 8:
                 case 2:
                     nDataLength = bytes.Length - 1 - 3 - 1;
-                    address = (int)bytes[1];
+                    address = bytes[1];
                     address = (address << 8) + bytes[2];
                     address = (address << 8) + bytes[3];
                     data = null;
@@ -808,7 +808,7 @@ namespace PRIRONOR.Tools
                 case 7:
                 case 3:
                     nDataLength = bytes.Length - 1 - 4 - 1;
-                    address = (int)bytes[1];
+                    address = bytes[1];
                     address = (address << 8) + bytes[2];
                     address = (address << 8) + bytes[3];
                     address = (address << 8) + bytes[4];

@@ -23,7 +23,7 @@ namespace Torrerix.CrossTalk.Right
 				{
 					if ((temp & 1) == 1)
 					{
-						temp = ((uint)((temp >> 1) ^ poly));
+						temp = (temp >> 1) ^ poly;
 					}
 					else
 					{
@@ -44,7 +44,7 @@ namespace Torrerix.CrossTalk.Right
             foreach (char C in aValue)
             {
 				byte index = (byte)(((crc) & 0xff) ^ (byte)(C));
-                crc = (uint)((crc >> 8) ^ mTable[index]);
+                crc = (crc >> 8) ^ mTable[index];
             }
 
             // The final inversion matches the 0xFFFFFFFF start value; the cast to int may give a

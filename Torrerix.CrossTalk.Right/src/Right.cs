@@ -45,7 +45,7 @@ namespace Torrerix.CrossTalk.Right
 
         public static void LoadAssemblyFromGAC(string aAsmName)
         {
-            Assembly lAsm = Assembly.Load(aAsmName);
+            Assembly.Load(aAsmName);
         }
 
         static Right()
@@ -163,7 +163,7 @@ namespace Torrerix.CrossTalk.Right
                 aAsmPathName = lPath;
             }
 
-			Assembly lAsm = Assembly.LoadFrom(aAsmPathName);
+			Assembly.LoadFrom(aAsmPathName);
 		}
 
 		/// <summary>
