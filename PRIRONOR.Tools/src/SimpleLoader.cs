@@ -290,7 +290,7 @@ namespace PRIRONOR.Tools
                         SerialHelper.ReceiveLine(_Serial, out ReceiveBuf, 250);
                         if (ReceiveBuf.IndexOf("XP3102 A") >= 0)
                             break;
-                        frmDlg.lbStatus.Text = "Deleting old software......" + wheels[Index % 4];
+                        frmDlg.lbStatus.Text = "Deleting old software......" + wheels[Index % wheels.Length];
                         Index++;
                         Application.DoEvents();
                         if (frmDlg.IsClosed || DateTime.Now > TimeOut)
@@ -316,7 +316,7 @@ namespace PRIRONOR.Tools
                         if (ReceiveBuf.IndexOf("XP3103 C") < 0)
                             return false;
                         frmDlg.progressBar.Value = i;
-                        frmDlg.lbStatus.Text = "Downloading software......" + (frmDlg.progressBar.Value * 100 / frmDlg.progressBar.Maximum).ToString() + "% " + wheels[DateTime.Now.Second % 4];
+                        frmDlg.lbStatus.Text = "Downloading software......" + (frmDlg.progressBar.Value * 100 / frmDlg.progressBar.Maximum).ToString() + "% " + wheels[DateTime.Now.Second % wheels.Length];
                         Application.DoEvents();
                     }
                     frmDlg.lbStatus.Text = "Downloading software......Completed!";
@@ -471,7 +471,7 @@ namespace PRIRONOR.Tools
                         return false;
                     j++;
                     frmDlg.progressBar.Value = j;
-                    frmDlg.lbStatus.Text = "Downloading software......" + (frmDlg.progressBar.Value * 100 / frmDlg.progressBar.Maximum).ToString() + "% " + wheels[DateTime.Now.Second % 4];
+                    frmDlg.lbStatus.Text = "Downloading software......" + (frmDlg.progressBar.Value * 100 / frmDlg.progressBar.Maximum).ToString() + "% " + wheels[DateTime.Now.Second % wheels.Length];
                     Application.DoEvents();
                 } while ((j * 1024) < binFile.Length);
                 frmDlg.lbStatus.Text = "Downloading software......Completed!";
